@@ -7,7 +7,6 @@ using Microsoft.Phone.Controls;
 using PhoneDirect3DXamlAppInterop.Resources;
 using Windows.Foundation;
 using Windows.Storage;
-using Telerik.Windows.Controls;
 
 namespace PhoneDirect3DXamlAppInterop
 {

@@ -66,6 +66,7 @@ namespace PhoneDirect3DXamlAppInterop
             ApplicationBar.Buttons.Add(button1);
             ApplicationBar.Buttons.Add(button2);
             ApplicationBar.Buttons.Add(button3);
+            ApplicationBar.Buttons.Add(button4);
 
             ApplicationBarMenuItem menuItem1 = new ApplicationBarMenuItem();
             menuItem1.Text = AppResources.LoadRomText;
@@ -101,9 +102,9 @@ namespace PhoneDirect3DXamlAppInterop
             try
             {
                 var sdcards = await ExternalStorage.GetExternalStorageDevicesAsync();
-                // FirstOrDefault gives null when no card is present, and the next call then fails;
-                // the ArgumentNullException handler below covers that case and leaves the page.
-                ExternalStorageDevice sdCard = sdcards.FirstOrDefault();
+                // FirstOrDefault gives null when no card is present; that is thrown as an
+                // ArgumentNullException, which the handler below turns into leaving the page.
+                ExternalStorageDevice sdCard = sdcards.FirstOrDefault() ?? throw new ArgumentNullException("sdcards");
                 ExternalStorageFile sdfile = await sdCard.GetFileAsync(filename);
                 Stream gameImage = await sdfile.OpenForReadAsync();
                 // Convert.ToInt32 throws OverflowException for files over int.MaxValue bytes,
@@ -369,6 +370,8 @@ namespace PhoneDirect3DXamlAppInterop
                 StateListSource.Add(image);
             }
             file.Dispose();
+            StateList.ItemsSource = null;
+            StateList.ItemsSource = StateListSource;
         }
 
         private void GameView_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

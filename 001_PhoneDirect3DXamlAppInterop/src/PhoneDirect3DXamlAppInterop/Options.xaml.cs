@@ -1,8 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 using Microsoft.Phone.Controls;
 using System.Windows.Navigation;
 using Microsoft.Phone.Marketplace;
@@ -45,6 +43,16 @@ namespace PhoneDirect3DXamlAppInterop
 
 
             BackKeyPress += Options_BackKeyPress;
+
+            // The controls start from the stored settings, so Done keeps what is not changed.
+            ImageSize.SelectedIndex = settings.ImageSizeSetting;
+            SoundSettings.IsChecked = settings.SoundSetting;
+            FrameSkip.SelectedIndex = settings.FrameSkipSetting;
+            VCTransparency.Value = settings.VcTransparencySetting;
+            Volume.Value = settings.VolumeSetting;
+            AudioFilter.SelectedIndex = settings.AudioFilterSetting;
+            SixButtons.IsChecked = settings.SixButtonsSetting;
+            AutoSave.IsChecked = settings.AutoSaveSetting;
 
             if (trialMode)
                 this.AutoSave.IsChecked = false;
