@@ -211,7 +211,7 @@ namespace System.IO
 
         public static Task<Stream> OpenStreamForWriteAsync(this StorageFile windowsRuntimeFile)
         {
-            return Task.FromResult<Stream>(File.OpenWrite(windowsRuntimeFile.Path));
+            return Task.FromResult<Stream>(new FileStream(windowsRuntimeFile.Path, FileMode.OpenOrCreate, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete));
         }
     }
 }

@@ -79,10 +79,10 @@ namespace PhoneHost
                     Page.RaiseMouseLeftButtonDown();
                     break;
                 case "bar":
-                    Page.ApplicationBar.Buttons[int.Parse(words[1]) - 1].RaiseClick();
+                    Bar().Buttons[int.Parse(words[1]) - 1].RaiseClick();
                     break;
                 case "menu":
-                    Page.ApplicationBar.MenuItems[int.Parse(words[1]) - 1].RaiseClick();
+                    Bar().MenuItems[int.Parse(words[1]) - 1].RaiseClick();
                     break;
                 case "click":
                     Click(Named(words[1]), words.Length > 2 ? int.Parse(words[2]) : 0);
@@ -113,6 +113,15 @@ namespace PhoneHost
             }
         }
 
+        private ApplicationBar Bar()
+        {
+            if (Page?.ApplicationBar == null || !Page.ApplicationBar.IsVisible)
+            {
+                throw new ArgumentException("no app bar shown");
+            }
+            return Page.ApplicationBar;
+        }
+
         private FrameworkElement Named(string name)
         {
             FrameworkElement element;
@@ -124,7 +133,7 @@ namespace PhoneHost
         }
 
         /// <summary>
-        /// Clicks a button, or item N (from 1) of a list: its button if it is one, else it is
+        /// Clicks a button, or item N (counted from 1, as everywhere) of a list: its button if it is one, else it is
         /// picked.
         /// </summary>
         private static void Click(FrameworkElement element, int item)
@@ -156,7 +165,7 @@ namespace PhoneHost
             }
             else
             {
-                ((ListBox)element).SelectedIndex = int.Parse(value);
+                ((ListBox)element).SelectedIndex = int.Parse(value) - 1;
             }
         }
 
@@ -172,11 +181,11 @@ namespace PhoneHost
                 screen.WriteLine("[app closed]");
                 return screen.ToString();
             }
-            screen.WriteLine("[page " + Page?.Source + "]");
+            screen.WriteLine("[page " + Uri.UnescapeDataString(Page?.Source.OriginalString ?? "") + "]");
             ApplicationBar bar = Page?.ApplicationBar;
             if (bar != null)
             {
-                screen.WriteLine("bar " + (bar.IsVisible ? bar.Mode.ToString().ToLowerInvariant() : "hidden") + ": " + string.Join(" | ", bar.Buttons.Select(b => b.Text)) + (bar.IsMenuEnabled ? "; menu: " + string.Join(" | ", bar.MenuItems.Select(m => m.Text)) : ""));
+                screen.WriteLine("bar " + (bar.IsVisible ? bar.Mode.ToString().ToLowerInvariant() : "hidden") + ": " + string.Join(" | ", bar.Buttons.Select(b => b.Text)) + (bar.IsMenuEnabled && bar.MenuItems.Count > 0 ? "; menu: " + string.Join(" | ", bar.MenuItems.Select(m => m.Text)) : ""));
             }
             screen.WriteLine("tray " + (SystemTray.IsVisible ? "shown" : "hidden"));
             if (MessageBox.Shown != null)
