@@ -9,6 +9,7 @@ namespace PhoneDirect3DXamlAppInterop
     public partial class PivotPage1
     {
         internal StackPanel LayoutRoot;
+        internal TextBlock HelpText;
         private bool _contentLoaded;
 
         public void InitializeComponent()

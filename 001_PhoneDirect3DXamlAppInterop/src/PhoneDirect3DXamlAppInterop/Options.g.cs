@@ -17,6 +17,8 @@ namespace PhoneDirect3DXamlAppInterop
         internal CheckBox SoundSettings;
         internal CheckBox SixButtons;
         internal CheckBox AutoSave;
+        internal Button PortraitButton;
+        internal Button LandscapeButton;
         private bool _contentLoaded;
 
         public void InitializeComponent()
