@@ -16,13 +16,17 @@ namespace Tests
         protected readonly string Folder = Path.Combine(Path.GetTempPath(), "phone-test-" + Guid.NewGuid().ToString("N"));
         protected readonly Phone Phone;
 
-        protected PhoneTest()
+        protected PhoneTest() : this(() => new Phone())
+        {
+        }
+
+        protected PhoneTest(Func<Phone> start)
         {
             Directory.CreateDirectory(Storage);
             Directory.CreateDirectory(Card);
             Environment.SetEnvironmentVariable("PHONE_STORAGE", Storage);
             Environment.SetEnvironmentVariable("PHONE_SDCARD", Card);
-            Phone = new Phone();
+            Phone = start();
         }
 
         protected string Storage
@@ -48,7 +52,7 @@ namespace Tests
             return full;
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Environment.SetEnvironmentVariable("PHONE_SDCARD", null);
             Environment.SetEnvironmentVariable("PHONE_STORAGE", null);

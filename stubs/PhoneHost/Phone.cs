@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -17,7 +18,7 @@ namespace PhoneHost
 {
     public class Phone
     {
-        public const string Commands = "back | tap | bar N | menu N | click NAME [ITEM] | set NAME VALUE | drag NAME DX DY | answer ok|cancel | share PATH | go URI | rotate ORIENTATION | wait SECONDS | quit";
+        public const string Commands = "back | tap | bar N | menu N | click NAME [ITEM] | set NAME VALUE | drag NAME DX DY | link N | answer ok|cancel | share PATH | go URI | rotate ORIENTATION | wait SECONDS | quit";
 
         private readonly PhoneApplicationFrame frame;
 
@@ -92,6 +93,9 @@ namespace PhoneHost
                     break;
                 case "drag":
                     Named(words[1]).RaiseManipulationDelta(double.Parse(words[2]), double.Parse(words[3]));
+                    break;
+                case "link":
+                    Tree(Page).OfType<WebBrowser>().Last(b => b.Visibility == Visibility.Visible).FollowLink(int.Parse(words[1]));
                     break;
                 case "answer":
                     MessageBox.NextAnswer = words[1] == "ok" ? MessageBoxResult.OK : MessageBoxResult.Cancel;
@@ -201,7 +205,19 @@ namespace PhoneHost
                     screen.WriteLine(named.Key + (named.Value.Visibility == Visibility.Collapsed ? " (collapsed)" : "") + ": " + value);
                 }
             }
+            foreach (WebBrowser browser in Tree(Page).OfType<WebBrowser>().Where(b => b.Visibility == Visibility.Visible))
+            {
+                screen.WriteLine("browser " + browser.ActualWidth + "x" + browser.ActualHeight + (browser.Source != null ? " " + browser.Source : "") + ": " + Regex.Replace(browser.Document, "<script.*?</script>|<[^>]*>", "").Trim() + string.Concat(browser.Links.Select((l, i) => "\n  " + (i + 1) + ") " + l.Value + " -> " + l.Key)));
+            }
             return screen.ToString();
+        }
+
+        /// <summary>
+        /// The element and all that it holds, in the order they were added.
+        /// </summary>
+        private static IEnumerable<UIElement> Tree(UIElement element)
+        {
+            return element == null ? new UIElement[0] : new[] { element }.Concat(element.VisualChildren.SelectMany(Tree));
         }
 
         private static string Value(UIElement element)
