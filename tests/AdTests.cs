@@ -195,8 +195,9 @@ namespace Tests
             Assert.Equal(new[] { "AdReceived True", "AdClicked" }, events);
             Assert.Contains("[page /Torranor.Nokia.Ad;component/TorranorFullScreenPage.xaml?url=http://ads.example/click?session=", screen);
             Assert.Contains(": Landing page of http://ads.example/click?session=", screen);
-            Assert.Contains("aid=click-app", Request());
-            Assert.StartsWith("http://ads.example/click?session=", Request());
+            string[] requests = { Request(), Request() };
+            Assert.Contains(requests, r => r.Contains("clientRequestWVBannerOnly?aid=click-app"));
+            Assert.Contains(requests, r => r.StartsWith("http://ads.example/click?session="));
         }
 
         [Fact]

@@ -83,15 +83,12 @@ namespace System.Windows.Controls
     }
 
     /// <summary>
-    /// The surface the native renderer draws on; here it only holds what it is handed.
+    /// The surface the native renderer draws on; nothing is drawn here.
     /// </summary>
     public class DrawingSurfaceBackgroundGrid : Grid
     {
-        internal object ContentProvider;
-
         public void SetBackgroundContentProvider(object contentProvider)
         {
-            ContentProvider = contentProvider;
         }
 
         public void SetBackgroundManipulationHandler(object manipulationHandler)

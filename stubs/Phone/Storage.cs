@@ -106,19 +106,17 @@ namespace System.IO.IsolatedStorage
 
 namespace Windows.Storage
 {
+    /// <summary>
+    /// Files are always created anew: the app asks for nothing else.
+    /// </summary>
     public enum CreationCollisionOption
     {
-        GenerateUniqueName,
-        ReplaceExisting,
-        FailIfExists,
-        OpenIfExists
+        ReplaceExisting
     }
 
     public enum NameCollisionOption
     {
-        GenerateUniqueName,
-        ReplaceExisting,
-        FailIfExists
+        ReplaceExisting
     }
 
     public class ApplicationData
@@ -166,15 +164,8 @@ namespace Windows.Storage
         public Task<StorageFile> CreateFileAsync(string desiredName, CreationCollisionOption options)
         {
             string path = System.IO.Path.Combine(Path, desiredName);
-            if (options == CreationCollisionOption.FailIfExists && File.Exists(path))
-            {
-                throw new IOException(desiredName + " exists");
-            }
             Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
-            if (options != CreationCollisionOption.OpenIfExists || !File.Exists(path))
-            {
-                File.Create(path).Dispose();
-            }
+            File.Create(path).Dispose();
             return Task.FromResult(new StorageFile(path));
         }
 
@@ -254,7 +245,7 @@ namespace Windows.Phone.Storage.SharedAccess
         public static Task<StorageFile> CopySharedFileAsync(StorageFolder destinationFolder, string desiredName, NameCollisionOption option, string fileToken)
         {
             string target = System.IO.Path.Combine(destinationFolder.Path, desiredName);
-            File.Copy(SharedPath(fileToken), target, option == NameCollisionOption.ReplaceExisting);
+            File.Copy(SharedPath(fileToken), target, true);
             return Task.FromResult(new StorageFile(target));
         }
     }

@@ -117,7 +117,6 @@ namespace System.Windows
         internal bool IsLoaded;
 
         public Visibility Visibility { get; set; }
-        public double Opacity { get; set; } = 1;
         public Transform RenderTransform { get; set; }
         public Size RenderSize { get; internal set; } = new Size(0, 0);
 
