@@ -183,13 +183,10 @@ namespace PhoneDirect3DXamlAppComponent
             height = 224;
             int[] pixels = new int[width * height];
             long frame = Frame;
-            for (int i = 0; i < pixels.Length && rom != null; i++)
-            {
-                pixels[i] = rom[(int)((i + frame) % rom.Length)] << 16 | (i / width & 0xFF) << 8 | (int)(frame & 0xFF);
-            }
             for (int i = 0; i < pixels.Length; i++)
             {
-                pixels[i] |= unchecked((int)0xFF000000);
+                int colour = rom == null ? 0 : rom[(int)((i + frame) % rom.Length)] << 16 | (i / width & 0xFF) << 8 | (int)(frame & 0xFF);
+                pixels[i] = unchecked((int)0xFF000000) | colour;
             }
             return pixels;
         }
