@@ -106,6 +106,9 @@ namespace Tests
             Phone.Do("wait 1");
             Phone.Do("back");
             Assert.Contains("core: state 3 saved at frame 60", Phone.Do("bar 1"));
+            Phone.Do("wait 1");
+            Phone.Do("back");
+            Assert.Contains("core: state 3 saved at frame 120", Phone.Do("bar 1"));
 
             string png = Path.Combine(Storage, "sonic.bin3.png");
             object core = Phone.Page.GetType().GetField("m_d3dBackground", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Phone.Page);
@@ -115,7 +118,7 @@ namespace Tests
 
             Phone.Do("wait 1");
             Phone.Do("back");
-            Assert.Contains("core: state 3 loaded, frame 60", Phone.Do("bar 2"));
+            Assert.Contains("core: state 3 loaded, frame 120", Phone.Do("bar 2"));
 
             Phone.Do("back");
             Phone.Do("bar 3");

@@ -118,6 +118,7 @@ namespace PhoneDirect3DXamlAppInterop
                 {
                     index += gameImage.Read(romBuffer, index, romlenght - index);
                 }
+                gameImage.Dispose();
             
                 // A result of 1 from the loader is treated as failure and sends the user back; the
                 // config calls below still run before navigation completes.
@@ -211,9 +212,10 @@ namespace PhoneDirect3DXamlAppInterop
             }
             catch (Exception ex)
             {
-                // Any failure while copying or loading a shared file is only logged; the page
+                // Any failure while copying or loading a shared file is logged and shown; the page
                 // stays open without a game.
                 System.Diagnostics.Debug.WriteLine(ex.Message);
+                System.Windows.MessageBox.Show(ex.Message, "Error opening file", MessageBoxButton.OK);
             }
         }
 
@@ -239,6 +241,11 @@ namespace PhoneDirect3DXamlAppInterop
             DrawingSurfaceBackground.SetBackgroundContentProvider(m_d3dContentProvider);
             DrawingSurfaceBackground.SetBackgroundManipulationHandler(m_d3dBackground);
 
+            // Loaded fires again when the page is shown again, so the handlers are removed before
+            // they are added, to run once for each event.
+            OrientationChanged -= new EventHandler<OrientationChangedEventArgs>(Page_OrientationChanged);
+            BackKeyPress -= new EventHandler<System.ComponentModel.CancelEventArgs>(GameView_BackKeyPress);
+            MouseLeftButtonDown -= new MouseButtonEventHandler(GameView_MouseLeftButtonDown);
             OrientationChanged += new EventHandler<OrientationChangedEventArgs>(Page_OrientationChanged);
             BackKeyPress += new EventHandler<System.ComponentModel.CancelEventArgs>(GameView_BackKeyPress);
             MouseLeftButtonDown += new MouseButtonEventHandler(GameView_MouseLeftButtonDown);
@@ -249,9 +256,8 @@ namespace PhoneDirect3DXamlAppInterop
             // present no ROM is loaded.
             if (NavigationContext.QueryString.TryGetValue("sdfilename", out filename))
             {
-                // Keeps only the text after the last "//"; LastIndexOf returns -1 when it is
-                // absent, so the +1 makes Substring(0) keep the whole string.
-                filename = filename.Substring(filename.LastIndexOf("//") + 1);
+                // Keeps only the text after the last "//", or the whole string when it has none.
+                filename = filename.Contains("//") ? filename.Substring(filename.LastIndexOf("//") + 2) : filename;
                 m_d3dBackground.Filename = filename;
                 GetSDRom();
             }
@@ -431,8 +437,10 @@ namespace PhoneDirect3DXamlAppInterop
                 string state_filename = filename + Convert.ToString(currentState) + ".png";
 
                 Windows.Storage.StorageFile outputfile = await Windows.Storage.ApplicationData.Current.LocalFolder.CreateFileAsync(state_filename, Windows.Storage.CreationCollisionOption.ReplaceExisting);
-                Stream output = await outputfile.OpenStreamForWriteAsync();
-                bmp.WritePNG(output);
+                using (Stream output = await outputfile.OpenStreamForWriteAsync())
+                {
+                    bmp.WritePNG(output);
+                }
             }
             catch (UnauthorizedAccessException)
             {
