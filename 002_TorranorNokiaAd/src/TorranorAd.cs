@@ -285,17 +285,18 @@ namespace Torranor.Nokia.Ad
             {
                 return false;
             }
-            // iaAd holds only the most recent control created by DisplayAd. The static forwarders
-            // below pass it as the sender, so after a second DisplayAd call, events from the first
-            // control also report the newer instance.
+            // iaAd holds the most recent control created by DisplayAd. Its child control's events
+            // go through that control's own forwarders, so each event reports the control it
+            // came from.
             iaAd = new TorranorAd(true);
             if (iaAd == null)
             {
                 return false;
             }
-            // The Closing handler is attached on every successful call and never removed. Each
-            // call adds one more GC.Collect when the app closes.
-            PhoneApplicationService.Current.Closing += new EventHandler<ClosingEventArgs>(iaAd.Current_Closing);
+            // The Closing handler is static, so it keeps no control alive, and it is removed
+            // before it is added, so it runs once when the app closes.
+            PhoneApplicationService.Current.Closing -= new EventHandler<ClosingEventArgs>(TorranorAd.Current_Closing);
+            PhoneApplicationService.Current.Closing += new EventHandler<ClosingEventArgs>(TorranorAd.Current_Closing);
             if (adType == TorranorAd.IaAdType.IaAdType_Interstitial)
             {
                 iaAd.InitInterstitial(appId, optionalParams);
@@ -306,10 +307,10 @@ namespace Torranor.Nokia.Ad
                 // The child control renders into iaGrid, and that grid becomes this control's
                 // content. The grid must be created before it is passed in here.
                 TorranorAdControl torranorAdControl = new TorranorAdControl(appId, adType, iaAd.iaGrid, reloadTime, TorranorAd.GetDistIdStr(adType, optionalParams), GetOptionalParamsStr(optionalParams));
-                torranorAdControl.AdReceived += new TorranorAdControl.IaAdReceived(TorranorAd.staticAdControl_AdReceived);
-                torranorAdControl.DefaultAdReceived += new TorranorAdControl.IaDefaultAdReceived(TorranorAd.staticAdControl_DefaultAdReceived);
-                torranorAdControl.AdFailed += new TorranorAdControl.IaAdFailed(TorranorAd.staticAdControl_AdFailed);
-                torranorAdControl.AdClicked += new TorranorAdControl.IaAdClicked(TorranorAd.staticAdControl_AdClicked);
+                torranorAdControl.AdReceived += new TorranorAdControl.IaAdReceived(iaAd.adControl_AdReceived);
+                torranorAdControl.DefaultAdReceived += new TorranorAdControl.IaDefaultAdReceived(iaAd.adControl_DefaultAdReceived);
+                torranorAdControl.AdFailed += new TorranorAdControl.IaAdFailed(iaAd.adControl_AdFailed);
+                torranorAdControl.AdClicked += new TorranorAdControl.IaAdClicked(iaAd.adControl_AdClicked);
                 iaAd.Content = iaAd.iaGrid;
                 // The control is added to the caller's grid only after its content is set.
                 rootGrid.Children.Add(iaAd);
@@ -318,8 +319,9 @@ namespace Torranor.Nokia.Ad
         }
 
         /// <summary>
-        /// The static forwarders are used by DisplayAd. The instance forwarders below are used by
-        /// controls placed on a page or built with a constructor.
+        /// The static forwarders pass the most recent DisplayAd control as the sender. DisplayAd
+        /// and the controls placed on a page or built with a constructor use the instance
+        /// forwarders below, which pass their own control.
         /// </summary>
         private static void staticAdControl_AdReceived()
         {
@@ -408,7 +410,8 @@ namespace Torranor.Nokia.Ad
             {
                 return;
             }
-            PhoneApplicationService.Current.Closing += new EventHandler<ClosingEventArgs>(this.Current_Closing);
+            PhoneApplicationService.Current.Closing -= new EventHandler<ClosingEventArgs>(TorranorAd.Current_Closing);
+            PhoneApplicationService.Current.Closing += new EventHandler<ClosingEventArgs>(TorranorAd.Current_Closing);
             if (adType == TorranorAd.IaAdType.IaAdType_Interstitial)
             {
                 this.InitInterstitial(appId, optionalParams);
@@ -462,11 +465,11 @@ namespace Torranor.Nokia.Ad
         /// </summary>
         private void InitInterstitial(string appId, Dictionary<IaOptionalParams, string> optionalParams)
         {
-            Microsoft.Phone.Controls.PhoneApplicationPage phoneApplicationPage = ((Microsoft.Phone.Controls.PhoneApplicationFrame)Application.Current.RootVisual).Content as Microsoft.Phone.Controls.PhoneApplicationPage;
-            // The ids and parameters are joined straight into the page URI, and optParams already
-            // starts with "&". This call assumes the root visual is a PhoneApplicationFrame that
-            // is currently showing a PhoneApplicationPage.
-            phoneApplicationPage.NavigationService.Navigate(new Uri(string.Concat(new string[] { "/Torranor.Nokia.Ad;component/TorranorFullScreenPage.xaml?aid=", appId, "&distId=", TorranorAd.GetDistIdStr(TorranorAd.IaAdType.IaAdType_Interstitial, optionalParams), "&optParams=", GetOptionalParamsStr(optionalParams) }), UriKind.Relative));
+            Microsoft.Phone.Controls.PhoneApplicationFrame phoneApplicationFrame = (Microsoft.Phone.Controls.PhoneApplicationFrame)Application.Current.RootVisual;
+            // The ids are joined straight into the page URI. The optional parameters, which start
+            // with "&", are escaped into the one optParams value. The root visual must be the
+            // PhoneApplicationFrame; it need not show a page yet.
+            phoneApplicationFrame.Navigate(new Uri(string.Concat(new string[] { "/Torranor.Nokia.Ad;component/TorranorFullScreenPage.xaml?aid=", appId, "&distId=", TorranorAd.GetDistIdStr(TorranorAd.IaAdType.IaAdType_Interstitial, optionalParams), "&optParams=", Uri.EscapeDataString(GetOptionalParamsStr(optionalParams)) }), UriKind.Relative));
         }
 
         /// <summary>
@@ -584,7 +587,7 @@ namespace Torranor.Nokia.Ad
             return str;
         }
 
-        private void Current_Closing(object sender, ClosingEventArgs e)
+        private static void Current_Closing(object sender, ClosingEventArgs e)
         {
             // The only thing done when the app closes is to force a collection. No ad state is
             // saved.

@@ -366,7 +366,7 @@ namespace Torranor.Nokia.Ad
 
                 cid = iaWebBrowser.InvokeScript("eval", "GetIaCid();") as string;
 
-                if (cid.Length > 0)
+                if (cid != null && cid.Length > 0)
                 {
                     IsolatedStorageFile isoStore = IsolatedStorageFile.GetUserStoreForApplication();
                     byte[] fileContent = Encoding.UTF8.GetBytes(cid);
@@ -378,14 +378,14 @@ namespace Torranor.Nokia.Ad
                 }
 
                 string err = iaWebBrowser.InvokeScript("eval", "GetIaError();") as string;
-                if (err.Equals("OK") || err.Equals("Unknown App Id"))
+                if (err == "OK" || err == "Unknown App Id")
                 {
                     if (AdReceived != null)
                     {
                         AdReceived();
                     }
                 }
-                else if (err.Equals("House Ad"))
+                else if (err == "House Ad")
                 {
                     if (DefaultAdReceived != null)
                     {
@@ -403,6 +403,10 @@ namespace Torranor.Nokia.Ad
                 if (timer != null)
                 {
                     ReloadAd();
+                }
+                else
+                {
+                    HandleAdFailed();
                 }
             }
         }

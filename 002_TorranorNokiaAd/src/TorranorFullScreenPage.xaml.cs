@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
@@ -10,7 +9,7 @@ namespace Torranor.Nokia.Ad
     /// <summary>
     /// The library's full-screen page. With "url" it shows that page in a browser, as when an ad
     /// is clicked. With "aid" and "distId" it fills the page with an interstitial ad; the optional
-    /// pairs follow "optParams=" in the query and go with its request.
+    /// pairs are the "optParams" value and go with its request.
     /// </summary>
     public partial class TorranorFullScreenPage : PhoneApplicationPage
     {
@@ -32,8 +31,7 @@ namespace Torranor.Nokia.Ad
             }
             else if (adControl == null && NavigationContext.QueryString.TryGetValue("aid", out aid))
             {
-                string optionalParams = string.Concat(NavigationContext.QueryString.SkipWhile(p => p.Key != "optParams").Skip(1).Select(p => "&" + p.Key + "=" + p.Value));
-                adControl = new TorranorAdControl(aid, TorranorAd.IaAdType.IaAdType_Interstitial, LayoutRoot, 0, NavigationContext.QueryString["distId"], optionalParams);
+                adControl = new TorranorAdControl(aid, TorranorAd.IaAdType.IaAdType_Interstitial, LayoutRoot, 0, NavigationContext.QueryString["distId"], NavigationContext.QueryString["optParams"]);
             }
         }
     }
