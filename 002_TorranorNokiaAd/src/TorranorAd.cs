@@ -319,43 +319,6 @@ namespace Torranor.Nokia.Ad
         }
 
         /// <summary>
-        /// The static forwarders pass the most recent DisplayAd control as the sender. DisplayAd
-        /// and the controls placed on a page or built with a constructor use the instance
-        /// forwarders below, which pass their own control.
-        /// </summary>
-        private static void staticAdControl_AdReceived()
-        {
-            if (TorranorAd.adReceivedHandler != null)
-            {
-                TorranorAd.adReceivedHandler(TorranorAd.iaAd);
-            }
-        }
-
-        private static void staticAdControl_DefaultAdReceived()
-        {
-            if (TorranorAd.defaultAdReceivedHandler != null)
-            {
-                TorranorAd.defaultAdReceivedHandler(TorranorAd.iaAd);
-            }
-        }
-
-        private static void staticAdControl_AdFailed()
-        {
-            if (TorranorAd.adFailedHandler != null)
-            {
-                TorranorAd.adFailedHandler(TorranorAd.iaAd);
-            }
-        }
-
-        private static void staticAdControl_AdClicked()
-        {
-            if (TorranorAd.adClickedHandler != null)
-            {
-                TorranorAd.adClickedHandler(TorranorAd.iaAd);
-            }
-        }
-
-        /// <summary>
         /// Only properties that were actually set, meaning they are non-null, go into the
         /// dictionary. An empty string is still added, but it is filtered out later by the length
         /// checks.

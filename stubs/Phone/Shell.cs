@@ -69,16 +69,12 @@ namespace Microsoft.Phone.Shell
 namespace Microsoft.Phone.Tasks
 {
     /// <summary>
-    /// Opens the app's store page; here it only records that it was asked. Nothing makes the app
-    /// paid.
+    /// Opens the app's store page; here it does nothing. Nothing makes the app paid.
     /// </summary>
     public class MarketplaceDetailTask
     {
-        internal static int Shown;
-
         public void Show()
         {
-            Shown++;
         }
     }
 }
