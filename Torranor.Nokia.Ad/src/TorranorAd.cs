@@ -123,27 +123,27 @@ namespace Torranor.Nokia.Ad
         {
             add
             {
-                IaAdReceived ia_ad_receiveds, ia_ad_receiveds1;
-                IaAdReceived ia_ad_receiveds2 = adReceivedHandler;
+                IaAdReceived updated, expected;
+                IaAdReceived current = adReceivedHandler;
                 do
                 {
-                    ia_ad_receiveds1 = ia_ad_receiveds2;
-                    ia_ad_receiveds = (IaAdReceived)Delegate.Combine(ia_ad_receiveds1, value);
-                    ia_ad_receiveds2 = Interlocked.CompareExchange<IaAdReceived>(ref TorranorAd.adReceivedHandler, ia_ad_receiveds, ia_ad_receiveds1);
+                    expected = current;
+                    updated = (IaAdReceived)Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange<IaAdReceived>(ref TorranorAd.adReceivedHandler, updated, expected);
                 }
-                while (ia_ad_receiveds2 != ia_ad_receiveds1);
+                while (current != expected);
             }
             remove
             {
-                IaAdReceived ia_ad_receiveds, ia_ad_receiveds1;
-                IaAdReceived ia_ad_receiveds2 = adReceivedHandler;
+                IaAdReceived updated, expected;
+                IaAdReceived current = adReceivedHandler;
                 do
                 {
-                    ia_ad_receiveds1 = ia_ad_receiveds2;
-                    ia_ad_receiveds = (IaAdReceived)Delegate.Remove(ia_ad_receiveds1, value);
-                    ia_ad_receiveds2 = Interlocked.CompareExchange<IaAdReceived>(ref TorranorAd.adReceivedHandler, ia_ad_receiveds, ia_ad_receiveds1);
+                    expected = current;
+                    updated = (IaAdReceived)Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange<IaAdReceived>(ref TorranorAd.adReceivedHandler, updated, expected);
                 }
-                while (ia_ad_receiveds2 != ia_ad_receiveds1);
+                while (current != expected);
             }
         }
 
@@ -153,27 +153,27 @@ namespace Torranor.Nokia.Ad
         {
             add
             {
-                IaDefaultAdReceived ia_default_ad_receiveds, ia_default_ad_receiveds1;
-                IaDefaultAdReceived ia_default_ad_receiveds2 = defaultAdReceivedHandler;
+                IaDefaultAdReceived updated, expected;
+                IaDefaultAdReceived current = defaultAdReceivedHandler;
                 do
                 {
-                    ia_default_ad_receiveds1 = ia_default_ad_receiveds2;
-                    ia_default_ad_receiveds = (IaDefaultAdReceived)Delegate.Combine(ia_default_ad_receiveds1, value);
-                    ia_default_ad_receiveds2 = Interlocked.CompareExchange<IaDefaultAdReceived>(ref TorranorAd.defaultAdReceivedHandler, ia_default_ad_receiveds, ia_default_ad_receiveds1);
+                    expected = current;
+                    updated = (IaDefaultAdReceived)Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange<IaDefaultAdReceived>(ref TorranorAd.defaultAdReceivedHandler, updated, expected);
                 }
-                while (ia_default_ad_receiveds2 != ia_default_ad_receiveds1);
+                while (current != expected);
             }
             remove
             {
-                IaDefaultAdReceived ia_default_ad_receiveds, ia_default_ad_receiveds1;
-                IaDefaultAdReceived ia_default_ad_receiveds2 = defaultAdReceivedHandler;
+                IaDefaultAdReceived updated, expected;
+                IaDefaultAdReceived current = defaultAdReceivedHandler;
                 do
                 {
-                    ia_default_ad_receiveds1 = ia_default_ad_receiveds2;
-                    ia_default_ad_receiveds = (IaDefaultAdReceived)Delegate.Remove(ia_default_ad_receiveds1, value);
-                    ia_default_ad_receiveds2 = Interlocked.CompareExchange<IaDefaultAdReceived>(ref TorranorAd.defaultAdReceivedHandler, ia_default_ad_receiveds, ia_default_ad_receiveds1);
+                    expected = current;
+                    updated = (IaDefaultAdReceived)Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange<IaDefaultAdReceived>(ref TorranorAd.defaultAdReceivedHandler, updated, expected);
                 }
-                while (ia_default_ad_receiveds2 != ia_default_ad_receiveds1);
+                while (current != expected);
             }
         }
 
@@ -183,27 +183,27 @@ namespace Torranor.Nokia.Ad
         {
             add
             {
-                IaAdFailed ia_ad_faileds, ia_ad_faileds1;
-                IaAdFailed ia_ad_faileds2 = adFailedHandler;
+                IaAdFailed updated, expected;
+                IaAdFailed current = adFailedHandler;
                 do
                 {
-                    ia_ad_faileds1 = ia_ad_faileds2;
-                    ia_ad_faileds = (IaAdFailed)Delegate.Combine(ia_ad_faileds1, value);
-                    ia_ad_faileds2 = Interlocked.CompareExchange<IaAdFailed>(ref TorranorAd.adFailedHandler, ia_ad_faileds, ia_ad_faileds1);
+                    expected = current;
+                    updated = (IaAdFailed)Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange<IaAdFailed>(ref TorranorAd.adFailedHandler, updated, expected);
                 }
-                while (ia_ad_faileds2 != ia_ad_faileds1);
+                while (current != expected);
             }
             remove
             {
-                IaAdFailed ia_ad_faileds, ia_ad_faileds1;
-                IaAdFailed ia_ad_faileds2 = adFailedHandler;
+                IaAdFailed updated, expected;
+                IaAdFailed current = adFailedHandler;
                 do
                 {
-                    ia_ad_faileds1 = ia_ad_faileds2;
-                    ia_ad_faileds = (IaAdFailed)Delegate.Remove(ia_ad_faileds1, value);
-                    ia_ad_faileds2 = Interlocked.CompareExchange<IaAdFailed>(ref TorranorAd.adFailedHandler, ia_ad_faileds, ia_ad_faileds1);
+                    expected = current;
+                    updated = (IaAdFailed)Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange<IaAdFailed>(ref TorranorAd.adFailedHandler, updated, expected);
                 }
-                while (ia_ad_faileds2 != ia_ad_faileds1);
+                while (current != expected);
             }
         }
 
@@ -213,27 +213,27 @@ namespace Torranor.Nokia.Ad
         {
             add
             {
-                IaAdClicked ia_ad_clickeds, ia_ad_clickeds1;
-                IaAdClicked ia_ad_clickeds2 = adClickedHandler;
+                IaAdClicked updated, expected;
+                IaAdClicked current = adClickedHandler;
                 do
                 {
-                    ia_ad_clickeds1 = ia_ad_clickeds2;
-                    ia_ad_clickeds = (IaAdClicked)Delegate.Combine(ia_ad_clickeds1, value);
-                    ia_ad_clickeds2 = Interlocked.CompareExchange<IaAdClicked>(ref TorranorAd.adClickedHandler, ia_ad_clickeds, ia_ad_clickeds1);
+                    expected = current;
+                    updated = (IaAdClicked)Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange<IaAdClicked>(ref TorranorAd.adClickedHandler, updated, expected);
                 }
-                while (ia_ad_clickeds2 != ia_ad_clickeds1);
+                while (current != expected);
             }
             remove
             {
-                IaAdClicked ia_ad_clickeds, ia_ad_clickeds1;
-                IaAdClicked ia_ad_clickeds2 = adClickedHandler;
+                IaAdClicked updated, expected;
+                IaAdClicked current = adClickedHandler;
                 do
                 {
-                    ia_ad_clickeds1 = ia_ad_clickeds2;
-                    ia_ad_clickeds = (IaAdClicked)Delegate.Remove(ia_ad_clickeds1, value);
-                    ia_ad_clickeds2 = Interlocked.CompareExchange<IaAdClicked>(ref TorranorAd.adClickedHandler, ia_ad_clickeds, ia_ad_clickeds1);
+                    expected = current;
+                    updated = (IaAdClicked)Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange<IaAdClicked>(ref TorranorAd.adClickedHandler, updated, expected);
                 }
-                while (ia_ad_clickeds2 != ia_ad_clickeds1);
+                while (current != expected);
             }
         }
 
@@ -325,42 +325,42 @@ namespace Torranor.Nokia.Ad
         /// </summary>
         private void TorranorAd_Loaded(object sender, RoutedEventArgs e)
         {
-            Dictionary<TorranorAd.IaOptionalParams, string> strs = new Dictionary<TorranorAd.IaOptionalParams, string>();
+            Dictionary<TorranorAd.IaOptionalParams, string> optionalParams = new Dictionary<TorranorAd.IaOptionalParams, string>();
             if (this.Age != null)
             {
-                strs.Add(TorranorAd.IaOptionalParams.Key_Age, this.Age);
+                optionalParams.Add(TorranorAd.IaOptionalParams.Key_Age, this.Age);
             }
             if (this.DistributionID != null)
             {
-                strs.Add(TorranorAd.IaOptionalParams.Key_Distribution_Id, this.DistributionID);
+                optionalParams.Add(TorranorAd.IaOptionalParams.Key_Distribution_Id, this.DistributionID);
             }
             if (this.ExternalID != null)
             {
-                strs.Add(TorranorAd.IaOptionalParams.Key_External_Id, this.ExternalID);
+                optionalParams.Add(TorranorAd.IaOptionalParams.Key_External_Id, this.ExternalID);
             }
             if (this.Gender != null)
             {
-                strs.Add(TorranorAd.IaOptionalParams.Key_Gender, this.Gender);
+                optionalParams.Add(TorranorAd.IaOptionalParams.Key_Gender, this.Gender);
             }
             if (this.GPS != null)
             {
-                strs.Add(TorranorAd.IaOptionalParams.Key_Gps_Coordinates, this.GPS);
+                optionalParams.Add(TorranorAd.IaOptionalParams.Key_Gps_Coordinates, this.GPS);
             }
             if (this.Keywords != null)
             {
-                strs.Add(TorranorAd.IaOptionalParams.Key_Keywords, this.Keywords);
+                optionalParams.Add(TorranorAd.IaOptionalParams.Key_Keywords, this.Keywords);
             }
             if (this.Location != null)
             {
-                strs.Add(TorranorAd.IaOptionalParams.Key_Location, this.Location);
+                optionalParams.Add(TorranorAd.IaOptionalParams.Key_Location, this.Location);
             }
             if (this.Msisdn != null)
             {
-                strs.Add(TorranorAd.IaOptionalParams.Key_Msisdn, this.Msisdn);
+                optionalParams.Add(TorranorAd.IaOptionalParams.Key_Msisdn, this.Msisdn);
             }
             // If the AdType property was never set, it reads back as 0. ValidateParameters then
             // rejects that value, and the control stays empty.
-            this.InitAd(this.AppID, this.AdType, this.ReloadTime, strs);
+            this.InitAd(this.AppID, this.AdType, this.ReloadTime, optionalParams);
         }
 
         /// <summary>
@@ -432,7 +432,7 @@ namespace Torranor.Nokia.Ad
             // The ids are joined straight into the page URI. The optional parameters, which start
             // with "&", are escaped into the one optParams value. The root visual must be the
             // PhoneApplicationFrame; it need not show a page yet.
-            phoneApplicationFrame.Navigate(new Uri(string.Concat(new string[] { "/Torranor.Nokia.Ad;component/TorranorFullScreenPage.xaml?aid=", appId, "&distId=", TorranorAd.GetDistIdStr(TorranorAd.IaAdType.IaAdType_Interstitial, optionalParams), "&optParams=", Uri.EscapeDataString(GetOptionalParamsStr(optionalParams)) }), UriKind.Relative));
+            phoneApplicationFrame.Navigate(new Uri("/Torranor.Nokia.Ad;component/TorranorFullScreenPage.xaml?aid=" + appId + "&distId=" + TorranorAd.GetDistIdStr(TorranorAd.IaAdType.IaAdType_Interstitial, optionalParams) + "&optParams=" + Uri.EscapeDataString(GetOptionalParamsStr(optionalParams)), UriKind.Relative));
         }
 
         /// <summary>
@@ -459,41 +459,41 @@ namespace Torranor.Nokia.Ad
 
         private static string GetDistIdStr(IaAdType adType, Dictionary<IaOptionalParams, string> optionalParams)
         {
-            string str = "";
+            string distId = "";
             // Whitespace is stripped first, so " 6 5 9" counts the same as "659". The two known
             // ids are then swapped to match the ad type: "659" asked for with a text ad becomes
             // "788", and "788" asked for with a banner or interstitial becomes "659". Any other id
             // passes through unchanged.
-            if (optionalParams != null && optionalParams.ContainsKey(IaOptionalParams.Key_Distribution_Id) && optionalParams.TryGetValue(IaOptionalParams.Key_Distribution_Id, out str))
+            if (optionalParams != null && optionalParams.ContainsKey(IaOptionalParams.Key_Distribution_Id) && optionalParams.TryGetValue(IaOptionalParams.Key_Distribution_Id, out distId))
             {
-                str = str.Replace(" ", "");
-                if (str.Length > 0)
+                distId = distId.Replace(" ", "");
+                if (distId.Length > 0)
                 {
-                    if (str.Equals("659") && adType == TorranorAd.IaAdType.IaAdType_Text)
+                    if (distId.Equals("659") && adType == TorranorAd.IaAdType.IaAdType_Text)
                     {
-                        str = "788";
+                        distId = "788";
                     }
-                    else if (str.Equals("788") && adType != TorranorAd.IaAdType.IaAdType_Text)
+                    else if (distId.Equals("788") && adType != TorranorAd.IaAdType.IaAdType_Text)
                     {
-                        str = "659";
+                        distId = "659";
                     }
                 }
             }
             // This is reached when there is no dictionary, no distribution id, or an id that was
             // all spaces. For example, a null dictionary with a text ad gives "788", and with a
             // banner gives "659". The result is never empty.
-            if (str.Length == 0)
+            if (distId.Length == 0)
             {
                 if (adType == TorranorAd.IaAdType.IaAdType_Text)
                 {
-                    str = "788";
+                    distId = "788";
                 }
                 else
                 {
-                    str = "659";
+                    distId = "659";
                 }
             }
-            return str;
+            return distId;
         }
 
         /// <summary>
@@ -504,50 +504,50 @@ namespace Torranor.Nokia.Ad
         /// </summary>
         private static string GetOptionalParamsStr(Dictionary<IaOptionalParams, string> optionalParams)
         {
-            double num;
-            string str = "";
+            double age;
+            string optionalParamsStr = "";
             if (optionalParams != null)
             {
-                string str1 = "";
+                string value = "";
                 // Age is sent only if it is 1 to 3 characters long and parses to a whole number
                 // above 0 and below 120. For example, "25" is sent, but "25.5", "0", "120" and
                 // "abcd" are all dropped without any error. The raw string is sent, not the parsed
                 // number.
-                if (optionalParams.ContainsKey(IaOptionalParams.Key_Age) && optionalParams.TryGetValue(IaOptionalParams.Key_Age, out str1) && str1.Length > 0 && str1.Length < 4 && double.TryParse(str1, out num) && num % (double)1 == (double)0 && num > (double)0 && num < (double)120)
+                if (optionalParams.ContainsKey(IaOptionalParams.Key_Age) && optionalParams.TryGetValue(IaOptionalParams.Key_Age, out value) && value.Length > 0 && value.Length < 4 && double.TryParse(value, out age) && age % 1 == 0 && age > 0 && age < 120)
                 {
-                    str = string.Concat(str, "&a=", str1);
+                    optionalParamsStr += "&a=" + value;
                 }
-                if (optionalParams.ContainsKey(IaOptionalParams.Key_External_Id) && optionalParams.TryGetValue(IaOptionalParams.Key_External_Id, out str1) && str1.Length > 0)
+                if (optionalParams.ContainsKey(IaOptionalParams.Key_External_Id) && optionalParams.TryGetValue(IaOptionalParams.Key_External_Id, out value) && value.Length > 0)
                 {
-                    str = string.Concat(str, "&eid=", str1);
+                    optionalParamsStr += "&eid=" + value;
                 }
                 // Gender is accepted only as "M", "m", "F", "f", "Male" or "Female", matched
                 // case-sensitively, so "male" or "FEMALE" is dropped.
-                if (optionalParams.ContainsKey(IaOptionalParams.Key_Gender) && optionalParams.TryGetValue(IaOptionalParams.Key_Gender, out str1) && str1.Length > 0 && (str1.Equals("M") || str1.Equals("m") || str1.Equals("F") || str1.Equals("f") || str1.Equals("Male") || str1.Equals("Female")))
+                if (optionalParams.ContainsKey(IaOptionalParams.Key_Gender) && optionalParams.TryGetValue(IaOptionalParams.Key_Gender, out value) && value.Length > 0 && (value.Equals("M") || value.Equals("m") || value.Equals("F") || value.Equals("f") || value.Equals("Male") || value.Equals("Female")))
                 {
-                    str = string.Concat(str, "&g=", str1);
+                    optionalParamsStr += "&g=" + value;
                 }
-                if (optionalParams.ContainsKey(IaOptionalParams.Key_Gps_Coordinates) && optionalParams.TryGetValue(IaOptionalParams.Key_Gps_Coordinates, out str1) && str1.Length > 0)
+                if (optionalParams.ContainsKey(IaOptionalParams.Key_Gps_Coordinates) && optionalParams.TryGetValue(IaOptionalParams.Key_Gps_Coordinates, out value) && value.Length > 0)
                 {
-                    str = string.Concat(str, "&lg=", str1);
+                    optionalParamsStr += "&lg=" + value;
                 }
-                if (optionalParams.ContainsKey(IaOptionalParams.Key_Keywords) && optionalParams.TryGetValue(IaOptionalParams.Key_Keywords, out str1) && str1.Length > 0)
+                if (optionalParams.ContainsKey(IaOptionalParams.Key_Keywords) && optionalParams.TryGetValue(IaOptionalParams.Key_Keywords, out value) && value.Length > 0)
                 {
-                    str = string.Concat(str, "&k=", str1);
+                    optionalParamsStr += "&k=" + value;
                 }
-                if (optionalParams.ContainsKey(IaOptionalParams.Key_Location) && optionalParams.TryGetValue(IaOptionalParams.Key_Location, out str1) && str1.Length > 0)
+                if (optionalParams.ContainsKey(IaOptionalParams.Key_Location) && optionalParams.TryGetValue(IaOptionalParams.Key_Location, out value) && value.Length > 0)
                 {
-                    str = string.Concat(str, "&l=", str1);
+                    optionalParamsStr += "&l=" + value;
                 }
-                if (optionalParams.ContainsKey(IaOptionalParams.Key_Msisdn) && optionalParams.TryGetValue(IaOptionalParams.Key_Msisdn, out str1) && str1.Length > 0)
+                if (optionalParams.ContainsKey(IaOptionalParams.Key_Msisdn) && optionalParams.TryGetValue(IaOptionalParams.Key_Msisdn, out value) && value.Length > 0)
                 {
-                    str = string.Concat(str, "&mn=", str1);
+                    optionalParamsStr += "&mn=" + value;
                 }
             }
             // Spaces are stripped from the whole fragment, values included, so keywords "local
             // news" are sent as "localnews". No other URL escaping is done here.
-            str = str.Replace(" ", "");
-            return str;
+            optionalParamsStr = optionalParamsStr.Replace(" ", "");
+            return optionalParamsStr;
         }
 
         private static void Current_Closing(object sender, ClosingEventArgs e)
