@@ -278,7 +278,7 @@ namespace Torranor.Nokia.Ad
                 HttpWebRequest webRequest = updateState.AsyncWebRequest;
                 updateState.AsyncWebResponse
                     = (HttpWebResponse)webRequest.EndGetResponse(asyncResult);
-                if ((int)(updateState.AsyncWebResponse.StatusCode) == 200)
+                if (updateState.AsyncWebResponse.StatusCode == HttpStatusCode.OK)
                 {
                     StreamReader sr = new StreamReader(
                                 updateState.AsyncWebResponse.GetResponseStream(),

@@ -28,7 +28,7 @@ namespace PhoneDirect3DXamlAppInterop
         private string filename;
         private string fileID;
         private byte[] romBuffer;
-        private int romlenght = 0;
+        private int romLength = 0;
         private bool trialMode = false;
         private bool loadFinished;
         private bool autoSave;
@@ -109,20 +109,20 @@ namespace PhoneDirect3DXamlAppInterop
                 Stream gameImage = await sdfile.OpenForReadAsync();
                 // Convert.ToInt32 throws OverflowException for files over int.MaxValue bytes,
                 // which the catch below turns into leaving the page.
-                romlenght = Convert.ToInt32(gameImage.Length);
-                romBuffer = new byte[romlenght];
+                romLength = Convert.ToInt32(gameImage.Length);
+                romBuffer = new byte[romLength];
                 int index = 0;
                 // Stream.Read may return fewer bytes than asked, so reading repeats until the
                 // whole buffer is filled.
-                while (index < romlenght)
+                while (index < romLength)
                 {
-                    index += gameImage.Read(romBuffer, index, romlenght - index);
+                    index += gameImage.Read(romBuffer, index, romLength - index);
                 }
                 gameImage.Dispose();
             
                 // A result of 1 from the loader is treated as failure and sends the user back; the
                 // config calls below still run before navigation completes.
-                if (m_d3dBackground.LoadRomStream(romBuffer, romlenght) == 1)
+                if (m_d3dBackground.LoadRomStream(romBuffer, romLength) == 1)
                 {
                     if (NavigationService.CanGoBack)
                     {
@@ -586,10 +586,10 @@ namespace PhoneDirect3DXamlAppInterop
 
         private void StateButton_Click(object sender, RoutedEventArgs e)
         {
-            StateDef i = (StateDef)((Button)sender).DataContext;
+            StateDef state = (StateDef)((Button)sender).DataContext;
             // The selected slot is taken from the button's bound StateDef and is used by later
             // save and load actions.
-            currentState = Convert.ToInt32(i.id);
+            currentState = Convert.ToInt32(state.id);
         }
     }
 }
